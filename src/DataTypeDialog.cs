@@ -3,11 +3,12 @@ using System.Text;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using Rapid=DRAVEVIO.Robotics.Dcl.Rapid;
-using Windows=DRAVEVIO.Robotics.Tps.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Resources;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
+    using Windows=DRAVEVIO.Robotics.Tps.Windows.Forms;
+
     /// <summary>
     /// Lets the user pick one data type visible in a program scope; read the choice from Type after
     /// the dialog closes.

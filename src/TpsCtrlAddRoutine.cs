@@ -2,15 +2,11 @@ using System;
 using System.Resources;
 using System.Windows.Forms;
 
-using DRAVEVIO.Robotics.GTPU.Windows.Forms;
-using DRAVEVIO.Robotics.GTPU.Enums;
 using DRAVEVIO.Robotics.Tps;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using TPUtil=DRAVEVIO.Robotics.Tps.Windows.Forms.Utility;
 
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Data;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 
 namespace DRAVEVIO.Robotics.Tps.Controls

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using TPUtil = DRAVEVIO.Robotics.Tps.Windows.Forms.Utility;
 
 using DRAVEVIO.Robotics.Tps.Resources;
 

@@ -4,9 +4,7 @@ using System.Text;
 using DRAVEVIO.Robotics.Tps;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using DRAVEVIO.Robotics.GTPU.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Data;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics;
 

@@ -6,7 +6,6 @@ using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using TPUtil = DRAVEVIO.Robotics.Tps.Windows.Forms.Utility;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {

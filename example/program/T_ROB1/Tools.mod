@@ -1,0 +1,3 @@
+MODULE Tools
+  PERS num speed := 100;
+ENDMODULE

@@ -1,0 +1,5 @@
+MODULE Other
+  PROC work()
+    WaitTime 1;
+  ENDPROC
+ENDMODULE
