@@ -30,6 +30,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			try
 			{
 				_tbName.Text = "Function1";
+				_cbRoutineType.SelectedIndex = 1;
 				_tbDataType.Text = dataType;
 			}
 			catch (Exception TheException) { ExceptionHelp.GenerateException(this,"ShowFunction", TheException); }

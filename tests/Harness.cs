@@ -34,12 +34,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
 
         public const string Other = "MODULE Other\n  PROC work()\n    WaitTime 1;\n  ENDPROC\nENDMODULE";
 
-        /// <summary>Loads a program of "task/file" and text pairs, after closing what earlier tests left open.</summary>
+        /// <summary>Loads a program of "task/file" and text pairs, after hiding what earlier tests left open.</summary>
         public static void Load(params string[] fileAndText)
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
             {
-                form.Dispose();
+                form.Hide();
             }
             string folder = Path.Combine(Path.GetTempPath(), "rapid-" + Guid.NewGuid().ToString("N"));
             for (int i = 0; i < fileAndText.Length; i += 2)
@@ -141,6 +141,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             ((Pendant.ListView)list).SelectedIndex = row;
             typeof(System.Windows.Forms.ListView).GetMethod("OnItemActivate", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(list, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>Picks a type in the open data type dialog and presses its OK.</summary>
+        public static void PickDataType(string type)
+        {
+            DataTypeDialog dialog = Application.OpenForms.OfType<DataTypeDialog>().Last(d => d.Visible);
+            Pendant.ListView list = Get<Pendant.ListView>(dialog, "_lvDataType");
+            list.SelectedIndex = list.Items.Cast<ListViewItem>().ToList().FindIndex(i => i.Text == type);
+            dialog.ActionItem.PerformClick();
         }
 
         public static Pendant.MenuItem Item(Pendant.Menu menu, string text)
