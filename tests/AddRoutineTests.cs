@@ -56,8 +56,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Get<ComboBox>(dialog, "_cbRoutineType").SelectedIndex = 1;
             Click(dialog, "_btDataType");
             PickDataType("bool");
-            Get<CheckBox>(dialog, "_cbLocalDeclaration").Checked = true;
-            Get<CheckBox>(dialog, "_cbError").Checked = true;
+            Tick(dialog, "_cbLocalDeclaration", true);
+            Tick(dialog, "_cbError", true);
             dialog.SelectedModuleName = "Tools";
             dialog.ActionItem.PerformClick();
 

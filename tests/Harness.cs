@@ -97,6 +97,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Get<System.Windows.Forms.Button>(owner, field).PerformClick();
         }
 
+        /// <summary>Ticks or clears a check box as a tap on it does (which sets its CheckState).</summary>
+        public static void Tick(object owner, string field, bool on)
+        {
+            Get<CheckBox>(owner, field).CheckState = on ? CheckState.Checked : CheckState.Unchecked;
+        }
+
         /// <summary>The open message box, whose text must contain the given words.</summary>
         public static Pendant.GTPUMessageBox Box(string contains = "")
         {
