@@ -994,7 +994,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         
         /// <summary>
         /// Swaps the selected top-level node with the one below it by removing it and inserting it
-        /// again. Then every top-level tag's ArgNo is set to its new 1-based position.
+        /// again. Then every top-level tag's ArgNo, and its alternatives', is set to its new 1-based
+        /// position.
         /// </summary>
         private void miDownArrow_Click(object sender, EventArgs e)
         {
@@ -1011,6 +1012,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         ArgumentNumberInfo argNoInfo = ((ArgumentNumberInfo)(node.Tag));
                         argNoInfo.ArgNo = node.Index + 1;
+                        foreach (TreeNode alt in node.Nodes) ((ArgumentNumberInfo)alt.Tag).ArgNo = argNoInfo.ArgNo;
                     }
                     treeView1_AfterSelect(null, null);
                 }
@@ -1023,7 +1025,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         /// <summary>
         /// Swaps the selected top-level node with the one above it. Then every top-level tag's
-        /// ArgNo is set to its new 1-based position.
+        /// ArgNo, and its alternatives', is set to its new 1-based position.
         /// </summary>
         private void miUpArrow_Click(object sender, EventArgs e)
         {
@@ -1040,6 +1042,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         ArgumentNumberInfo argNoInfo = ((ArgumentNumberInfo)(node.Tag));
                         argNoInfo.ArgNo = node.Index + 1;
+                        foreach (TreeNode alt in node.Nodes) ((ArgumentNumberInfo)alt.Tag).ArgNo = argNoInfo.ArgNo;
                     }
                     treeView1_AfterSelect(null, null);
                 }

@@ -122,6 +122,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Get<Pendant.MenuItem>(dialog, "miDownArrow").PerformClick();
             Assert.Same(param1, Tree(dialog).Nodes[0]);
             Assert.Equal(1, ((ArgumentNumberInfo)param1.Tag).ArgNo);
+            Assert.Equal(1, ((ArgumentNumberInfo)param1.Nodes[0].Tag).ArgNo);
             Assert.Equal(2, ((ArgumentNumberInfo)param0.Tag).ArgNo);
 
             Select(dialog, param1);
