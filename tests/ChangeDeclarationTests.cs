@@ -83,6 +83,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void FunctionKeepsItsErrorHandler()
+        {
+            Load("T_ROB1/MainModule.mod", Program.Replace("    RETURN a + 1;\n", "    RETURN a + 1;\n  ERROR\n    RETURN 0;\n"));
+            TpsCtrlChangeDeclaration dialog = Open<TpsCtrlChangeDeclaration>("addOne");
+            Assert.True(Get<CheckBox>(dialog, "_cbError").Checked);
+            Tick(dialog, "_cbLocalDeclaration", true);
+            dialog.ActionItem.PerformClick();
+
+            Assert.Contains("\n  LOCAL FUNC num addOne(num a,\\num b | num c)\n    RETURN a + 1;\n  ERROR\n    RETURN 0;\n  ENDFUNC\n", Text(MainUrl));
+        }
+
+        [Fact]
         public void TrapHasNoParametersOrReturnTypeAndCanBeMadeLocal()
         {
             TpsCtrlChangeDeclaration dialog = Open<TpsCtrlChangeDeclaration>("onStop");

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl.Rapid;
 using Xunit;
 using Pendant = DRAVEVIO.Robotics.Tps.Windows.Forms;
 using static DRAVEVIO.Robotics.Tps.Controls.Tests.Harness;
@@ -92,6 +93,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal("VAR num param0{*},\\num param1 | switch param2", ParameterText);
             _routineDialog.ActionItem.PerformClick();
             Assert.Contains("\n\tPROC Routine1(VAR num param0{*},\\num param1 | switch param2)\n", Text("RAPID/T_ROB1/MainModule"));
+        }
+
+        [Fact]
+        public void ParameterTextJoinsAlternativesAndDimensions()
+        {
+            ArgumentNumberInfo slot = new ArgumentNumberInfo { Name = "a", DataType = "num", AltNo = 1, Dimensions = 2 };
+            slot.Add(new ArgumentNumberInfo { Name = "b", DataType = "num", AltNo = 2, Mode = SymbolTransferMode.InOut });
+            slot.Add(new ArgumentNumberInfo { Name = "c", DataType = "pose", AltNo = 3 });
+
+            Assert.Equal("\\num a{*,*} | INOUT num b | pose c", slot.Emit());
         }
 
         [Theory]
