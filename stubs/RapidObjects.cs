@@ -38,17 +38,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// <summary>The symbols declared in the module that moduleUrl names.</summary>
         public RobSymbolDynamic[] SearchSymbolsAndGetProperties(SearchPropertiesLimited properties, string name, string type, string moduleUrl)
         {
-            foreach (TaskInfo task in Tasks)
-            {
-                foreach (ModuleInfo module in ControllerMemory.Modules(task))
-                {
-                    if (string.Equals(module.Url, moduleUrl, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return new Module(module).Parsed.Decls.Select(d => new RobSymbolDynamic(d.Name)).ToArray();
-                    }
-                }
-            }
-            return new RobSymbolDynamic[0];
+            return RapidParser.Parse(ControllerMemory.GetModuleText(moduleUrl)).Decls.Select(d => new RobSymbolDynamic(d.Name)).ToArray();
         }
 
         public void Dispose() { }

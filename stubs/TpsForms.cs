@@ -285,9 +285,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             {
                 case SWF.MessageBoxButtons.OKCancel: return new[] { SWF.DialogResult.OK, SWF.DialogResult.Cancel };
                 case SWF.MessageBoxButtons.YesNo: return new[] { SWF.DialogResult.Yes, SWF.DialogResult.No };
-                case SWF.MessageBoxButtons.YesNoCancel: return new[] { SWF.DialogResult.Yes, SWF.DialogResult.No, SWF.DialogResult.Cancel };
-                case SWF.MessageBoxButtons.RetryCancel: return new[] { SWF.DialogResult.Retry, SWF.DialogResult.Cancel };
-                case SWF.MessageBoxButtons.AbortRetryIgnore: return new[] { SWF.DialogResult.Abort, SWF.DialogResult.Retry, SWF.DialogResult.Ignore };
                 default: return new[] { SWF.DialogResult.OK };
             }
         }

@@ -73,14 +73,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Assert.Equal(Tools, Text(ToolsUrl));
         }
 
-        [Fact]
-        public void ProgramPointerQuestionOkPastesTheRoutine()
+        private static void MoveIntoToolsWithTheProgramPointerThere(string answer)
         {
             ControllerMemory.SetProgramPointer(ToolsUrl);
             TpsCtrlMoveRoutine dialog = Open<TpsCtrlMoveRoutine>("main");
             dialog.ModuleComboBox.Text = "Tools";
             dialog.ActionItem.PerformClick();
-            Answer("OK", "program pointer will be lost");
+            Answer(answer, "program pointer will be lost");
+        }
+
+        [Fact]
+        public void ProgramPointerQuestionOkPastesTheRoutine()
+        {
+            MoveIntoToolsWithTheProgramPointerThere("OK");
 
             Assert.Equal(MainModule.Replace(Main, ""), Text(MainUrl));
             Assert.Equal(MovedTools, Text(ToolsUrl));
@@ -89,11 +94,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         [Fact]
         public void ProgramPointerQuestionCancelPutsTheRoutineBack()
         {
-            ControllerMemory.SetProgramPointer(ToolsUrl);
-            TpsCtrlMoveRoutine dialog = Open<TpsCtrlMoveRoutine>("main");
-            dialog.ModuleComboBox.Text = "Tools";
-            dialog.ActionItem.PerformClick();
-            Answer("Cancel", "program pointer will be lost");
+            MoveIntoToolsWithTheProgramPointerThere("Cancel");
 
             Assert.Equal(MainModule, Text(MainUrl));
             Assert.Equal(Tools, Text(ToolsUrl));
