@@ -1764,8 +1764,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                SymbolInfo[] routines = _task.SearchSymbolsByRegularExpression(new TextPos(0, 0, -1, -1), searchRegex, SymbolSearchMethod.CaseInsensitive, string.Empty, true);
 
                // The lowest free number from 1 to 999 is taken. For example, with Routine1 and
-               // Routine2 present, this gives "Routine3". The name compare is case-sensitive
-               // although the search is not. If all 999 names are taken, the result is empty.
+               // Routine2 present, this gives "Routine3". Names are compared without case, as RAPID
+               // does. If all 999 names are taken, the result is empty.
                for (int i = 1; i < 1000; i++)
                {
                   availableRoutName = string.Format(nameBase, i);
@@ -1773,7 +1773,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                   foreach (SymbolInfo si in routines)
                   {
-                     if (si.Name == availableRoutName)
+                     if (string.Equals(si.Name, availableRoutName, StringComparison.OrdinalIgnoreCase))
                      {
                         bNameExists = true;
                         break;

@@ -32,6 +32,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void ProposedNameIsFreeInAnyCase()
+        {
+            Load("T_ROB1/MainModule.mod", MainModule.Replace("ENDMODULE", "  VAR num ROUTINE1;\nENDMODULE"));
+            TpsCtrlAddRoutine dialog = Open<TpsCtrlAddRoutine>(null);
+            Assert.Equal("Routine2", dialog.RoutineName);
+            dialog.ActionItem.PerformClick();
+            Assert.False(BoxOpen());
+            Assert.Contains("PROC Routine2()", Text(MainUrl));
+        }
+
+        [Fact]
         public void OpensWithTheDefaultsAndOnlyTheEditableModules()
         {
             TpsCtrlAddRoutine dialog = Open<TpsCtrlAddRoutine>(null);
