@@ -107,9 +107,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 ReturnCodeRobAPI LastError = (ReturnCodeRobAPI)TheException.HResult;
                 if (LastError == ReturnCodeRobAPI.MsgBoxingOverwrite)
 				{
-					// The retry after confirmation writes to _module, not to the module picked in
-					// the combo box. The picked module has already been disposed by then.
-					GTPUMessageBox.Show(this,new MessageBoxEventHandler(this.MessageBoxEventHandlerC004900B),  _tpsRM.GetString("RAPIDEDIT_TXT_PPWILLBELOST"), _tpsRM.GetString("VIEWRCO_TXT_ERRROUTCAPTION"), MessageBoxIcon.Question, MessageBoxButtons.OKCancel); 
+					// The picked module travels as the box's state, so the retry after confirmation
+					// writes into the module that the first attempt aimed at.
+					GTPUMessageBox.Show(this,new MessageBoxEventHandler(this.MessageBoxEventHandlerC004900B),  _tpsRM.GetString("RAPIDEDIT_TXT_PPWILLBELOST"), _tpsRM.GetString("VIEWRCO_TXT_ERRROUTCAPTION"), MessageBoxIcon.Question, MessageBoxButtons.OKCancel, canContain.Info); 
 				}
 				else
 				{
@@ -126,13 +126,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		/// <summary>
 		/// Runs when the user answers the "program pointer will be lost" question. Only OK retries
-		/// the insert, with force set. Cancel leaves the dialog open.
+		/// the insert into the module given as the box's state, with force set. Cancel leaves the
+		/// dialog open.
 		/// </summary>
 		protected void MessageBoxEventHandlerC004900B(object sender, MessageBoxEventArgs MessageBoxEventArgs) {
 			try
 			{
 				if(MessageBoxEventArgs.DialogResult == DialogResult.OK) {
-					AddRoutineEx(_module, true);
+					using(Module canContain = new Module((ModuleInfo)MessageBoxEventArgs.State)) { AddRoutineEx(canContain, true); }
 					DialogResult = DialogResult.OK;
 					CloseMe();							
 				}

@@ -157,6 +157,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void ProgramPointerQuestionOkWritesIntoTheChosenModule()
+        {
+            ControllerMemory.SetProgramPointer("RAPID/T_ROB1/Tools");
+            TpsCtrlAddRoutine dialog = Open<TpsCtrlAddRoutine>(null);
+            dialog.SelectedModuleName = "Tools";
+            dialog.ActionItem.PerformClick();
+            Answer("OK", "program pointer will be lost");
+
+            Assert.False(dialog.Visible);
+            Assert.Equal("MODULE Tools\n  PERS num speed := 100;\n\tPROC Routine1()\n\t\t<SMT>\n\tENDPROC\nENDMODULE", Text("RAPID/T_ROB1/Tools"));
+            Assert.Equal(MainModule, Text(MainUrl));
+        }
+
+        [Fact]
         public void CancelClosesAndWritesNothing()
         {
             TpsCtrlAddRoutine dialog = Open<TpsCtrlAddRoutine>(null);
