@@ -13,37 +13,45 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     public static class ControllerMemory
     {
         private static readonly List<TaskInfo> _tasks = new List<TaskInfo>();
-        private static readonly Dictionary<string, List<string>> _moduleTexts = new Dictionary<string, List<string>>();
+        private static readonly Dictionary<string, List<string>> _moduleUrls = new Dictionary<string, List<string>>();
+        private static readonly Dictionary<string, string> _moduleTexts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private static string _programPointerModuleUrl;
 
         /// <summary>Replaces the program in memory with the one in the folder.</summary>
         public static void Load(string programFolder)
         {
             _tasks.Clear();
+            _moduleUrls.Clear();
             _moduleTexts.Clear();
             _programPointerModuleUrl = null;
             foreach (string taskFolder in Directory.GetDirectories(programFolder).OrderBy(d => d, StringComparer.Ordinal))
             {
                 TaskInfo task = new TaskInfo(Path.GetFileName(taskFolder));
-                List<string> texts = new List<string>();
+                List<string> urls = new List<string>();
                 foreach (string file in Directory.GetFiles(taskFolder).OrderBy(f => f, StringComparer.Ordinal))
                 {
                     string extension = Path.GetExtension(file).ToLowerInvariant();
                     if (extension == ".mod" || extension == ".sys")
                     {
-                        texts.Add(File.ReadAllText(file).Replace("\r\n", "\n"));
+                        string text = File.ReadAllText(file).Replace("\r\n", "\n");
+                        string url = task.Url + "/" + RapidParser.Parse(text).Name;
+                        urls.Add(url);
+                        _moduleTexts[url] = text;
                     }
                 }
                 _tasks.Add(task);
-                _moduleTexts[task.Name] = texts;
+                _moduleUrls[task.Name] = urls;
             }
         }
 
         public static string GetModuleText(string moduleUrl)
         {
-            List<string> texts;
-            int index = Find(moduleUrl, out texts);
-            return texts[index];
+            string text;
+            if (!_moduleTexts.TryGetValue(moduleUrl, out text))
+            {
+                throw Module.NotFound(moduleUrl);
+            }
+            return text;
         }
 
         public static void SetProgramPointer(string moduleUrl)
@@ -59,9 +67,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         internal static ModuleInfo[] Modules(TaskInfo task)
         {
             List<ModuleInfo> modules = new List<ModuleInfo>();
-            foreach (string text in _moduleTexts[task.Name])
+            foreach (string url in _moduleUrls[task.Name])
             {
-                ParsedModule parsed = RapidParser.Parse(text);
+                ParsedModule parsed = RapidParser.Parse(_moduleTexts[url]);
                 modules.Add(new ModuleInfo(parsed.Name, task, parsed.Attributes));
             }
             return modules.ToArray();
@@ -74,8 +82,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
         /// </summary>
         internal static void SetModuleText(string moduleUrl, string text, bool force)
         {
-            List<string> texts;
-            int index = Find(moduleUrl, out texts);
+            if (!_moduleTexts.ContainsKey(moduleUrl))
+            {
+                throw Module.NotFound(moduleUrl);
+            }
             if (string.Equals(_programPointerModuleUrl, moduleUrl, StringComparison.OrdinalIgnoreCase))
             {
                 if (!force)
@@ -85,23 +95,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
                 }
                 _programPointerModuleUrl = null;
             }
-            texts[index] = text;
-        }
-
-        private static int Find(string moduleUrl, out List<string> texts)
-        {
-            string[] parts = moduleUrl.Split('/');
-            if (parts.Length == 3 && _moduleTexts.TryGetValue(parts[1], out texts))
-            {
-                for (int i = 0; i < texts.Count; i++)
-                {
-                    if (string.Equals(RapidParser.Parse(texts[i]).Name, parts[2], StringComparison.OrdinalIgnoreCase))
-                    {
-                        return i;
-                    }
-                }
-            }
-            throw Module.NotFound(moduleUrl);
+            _moduleTexts[moduleUrl] = text;
         }
     }
 }

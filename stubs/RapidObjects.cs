@@ -407,7 +407,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
             List<SymbolInfo> types = BuiltInTypes.Select(t => new SymbolInfo(t, "RAPID/" + t)).ToList();
             foreach (TaskInfo task in ControllerMemory.Tasks)
             {
-                if (!(task.Url + "/").StartsWith(scopeUrl + "/", StringComparison.OrdinalIgnoreCase) && scopeUrl != "RAPID")
+                if (!(task.Url + "/").StartsWith(scopeUrl + "/", StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
