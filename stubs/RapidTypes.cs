@@ -207,13 +207,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
     {
         Default = 0,
         In = 1,
-        IN = 2,
-        Var = IN,
+        Var = 2,
+        IN = Var,
         OUT = 4,
         INOUT = 8,
         InOut = OUT | INOUT,
-        PERSIN = 16,
-        PersistentInOut = PERSIN,
+        PersistentInOut = 16,
+        PERSIN = PersistentInOut,
     }
 
     public enum SymbolSearchMethod

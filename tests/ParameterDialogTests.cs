@@ -106,15 +106,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Theory]
-        [InlineData(0, "num param0")]
-        [InlineData(1, "INOUT num param0")]
-        [InlineData(3, "PERS num param0")]
-        public void ModeWritesItsKeyword(int mode, string expected)
+        [InlineData(0, "In", "num param0")]
+        [InlineData(1, "InOut", "INOUT num param0")]
+        [InlineData(3, "PersistentInOut", "PERS num param0")]
+        public void ModeWritesItsKeyword(int mode, string row, string expected)
         {
             ArgumentsDialog dialog = OpenParameters();
             Add(dialog, "Add parameter");
             SetRow(dialog, 5, "_cbParamMode", 2);
+            Assert.Equal("Var", Values(dialog)[5]);
             SetRow(dialog, 5, "_cbParamMode", mode);
+            Assert.Equal(row, Values(dialog)[5]);
             dialog.ActionItem.PerformClick();
 
             Assert.Equal(expected, ParameterText);
