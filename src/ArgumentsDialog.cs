@@ -48,7 +48,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             imageList1.Images.Add(_tpsRM.GetImage("TpsOpenSaveOpenFolder24x24.png"));
 
             InitializeComponent();
-            this.Text = "VIEWRCO_TXT_ARGDLG_CAP";
+            this.Text = _tpsRM.GetString("VIEWRCO_TXT_ARGDLG_CAP");
             this.ActionItemEnabled = true;
             this.CancelItemEnabled = true;
         }
@@ -75,6 +75,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     this._cbParamMode = null;
                     if (this._cbDimension != null) this._cbDimension.Dispose();
                     this._cbDimension = null;
+                    if (this.imageList1 != null) this.imageList1.Dispose();
+                    this.imageList1 = null;
                 }
                 base.Dispose(disposing);
             }
@@ -598,7 +600,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (this.alphaPad.DialogResult == DialogResult.OK)
                 {
                     ArgumentNumberInfo argToAdd = new ArgumentNumberInfo();
-                    argToAdd.Name = this.alphaPad.SelectedText;
+                    argToAdd.Name = this.alphaPad.SelectedText.Trim();
                     argToAdd.Required = false;
                     argToAdd.Mode = SymbolTransferMode.In;
                     TreeNode tempNode = new TreeNode(argToAdd.Name);
@@ -647,7 +649,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (this.alphaPad.DialogResult == DialogResult.OK)
                 {
                     ArgumentNumberInfo argToAdd = new ArgumentNumberInfo();
-                    argToAdd.Name = this.alphaPad.SelectedText;
+                    argToAdd.Name = this.alphaPad.SelectedText.Trim();
                     argToAdd.ArgNo = this.treeView1.Nodes.Count + 1;
                     argToAdd.AltNo = 1;
                     argToAdd.Required = false;
@@ -682,7 +684,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (this.alphaPad.DialogResult == DialogResult.OK)
                 {
                     ArgumentNumberInfo argToAdd = new ArgumentNumberInfo();
-                    argToAdd.Name = this.alphaPad.SelectedText;
+                    argToAdd.Name = this.alphaPad.SelectedText.Trim();
                     argToAdd.ArgNo = this.treeView1.Nodes.Count + 1;
                     argToAdd.AltNo = 0;
                     argToAdd.Required = true;
@@ -716,8 +718,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 if (this.alphaPad.DialogResult == DialogResult.OK)
                 {
-                    ((ArgumentNumberInfo)this.treeView1.SelectedNode.Tag).Name = this.alphaPad.SelectedText;
-                    this.treeView1.SelectedNode.Text = this.alphaPad.SelectedText;
+                    ((ArgumentNumberInfo)this.treeView1.SelectedNode.Tag).Name = this.alphaPad.SelectedText.Trim();
+                    this.treeView1.SelectedNode.Text = this.alphaPad.SelectedText.Trim();
                     treeView1_AfterSelect(null, null);
                 }
             }
@@ -795,8 +797,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 this.listView.ResumeLayout();
                 miDelete.Enabled = true;
                 // The arrows move only top-level nodes, and only when a neighbour exists in that
-                // direction.
-                if (treeView1.Nodes.Count > 1)
+                // direction. They are cleared first, so an alternative never keeps them enabled.
+                this.miUpArrow.Enabled = false;
+                this.miDownArrow.Enabled = false;
+                if (treeView1.Nodes.Count > 1 && this.treeView1.SelectedNode.Parent == null)
                 {
                     if (this.treeView1.SelectedNode.Index > 0)
                         this.miUpArrow.Enabled = true;

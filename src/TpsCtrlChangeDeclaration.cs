@@ -147,7 +147,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// losing the program pointer.
 		/// </summary>
 		protected void MessageBoxEventHandlerC004900B(object sender, MessageBoxEventArgs MessageBoxEventArgs) {
-			var sDummyRoutineName = string.Empty;
+			var sDummyRoutineName = _tbName.Text;
 			try
 			{
 				if(MessageBoxEventArgs.DialogResult == DialogResult.OK) {
@@ -160,7 +160,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 			}
 			catch(GeneralException TheException) {
-				// The error text is formatted with sDummyRoutineName, which is always empty here.
+				// The error text names the routine as typed in the dialog, as the first attempt does.
 				GTPUMessageBox.Show(this,null,string.Format(_tpsRM.GetString("VIEWRCO_TXT_ERRCHANGEROUTNAME"),sDummyRoutineName), _tpsRM.GetString("VIEWRDA_TXT_CMDCHANGE"), MessageBoxIcon.Hand, MessageBoxButtons.OK);					
 				ExceptionHelp.HandleException(this,"MessageBoxEventHandlerC004900B", TheException);
 			}

@@ -378,7 +378,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             // Starts true and is cleared by any non-fatal paste failure; the value returned tells
             // the caller whether to close the dialog.
             bool success = true;
-            string routineName = string.Empty;
+            string routineName = _tbName.Text;
             Module writeMod = null;
             try
             {
@@ -402,8 +402,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     routChildren = (ObjectChildren)_module.GetObjectChildren(_routine.TextPos);
                 }
-                // When the source routine's parts cannot be read the dialog is cancelled, but the
-                // method still continues; routineName is still empty at this point.
+                // When the source routine's parts cannot be read the dialog is cancelled and
+                // nothing is written.
                 if ((null == procChildren) && (null == routChildren))
                 {
                     NetTrace.Write(" Could not get declaration of routine to copy!\n");
@@ -412,6 +412,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                                       _tpsRM.GetString("VIEWRDA_TXT_CMDCHANGE"),
                                                       MessageBoxIcon.Error, MessageBoxButtons.OK);
                     this.CancelItem_Click(this, EventArgs.Empty);
+                    return false;
                 }
                 string backStat = string.Empty;
                 // BACKWARD is only written when the copy is made as a procedure, since only that

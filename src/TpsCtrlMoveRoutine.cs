@@ -203,6 +203,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					result = false;
 					return result;
 				}
+				// Any other failure puts the cut routine back into the source module before it is
+				// reported, so the routine is not lost.
+				TextPos sourcePos = TextPos.Empty;
+				this._module.GetObjectListExt(this._module.Info.Url, RobObjectListType.AllData, out sourcePos);
+				CopyPasteManager.Paste(this._module, sourcePos, ReplaceMode.RespectLockedModifiers|ReplaceMode.UpdateTextPos, QueryMode.Forced, copyID);
 				ExceptionHelp.ReThrowException(this, "PasteRoutine", generalException);
 			}
 			catch (Exception exception)
@@ -343,8 +348,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					TextPos textPos = new TextPos(base._routine.TextPos.ModuleInfo, base._routine.TextPos.StartRow, 1, base._routine.TextPos.EndRow, -1);
 					TextPos textPos2 = new TextPos(base._routine.TextPos.ModuleInfo, base._routine.TextPos.StartRow, 1, base._routine.TextPos.EndRow, base._routine.TextPos.EndColumn);
 					object copyID = CopyPasteManager.Copy(base._module, textPos2, this);
-					// The routine is cut before it is pasted. If the paste fails, its text exists
-					// only in the CopyPasteManager buffer under copyID.
+					// The routine is cut before it is pasted. If the paste fails, PasteRoutine puts it
+					// back from the CopyPasteManager buffer under copyID, or OnExecConflict does on
+					// Cancel after the program-pointer question.
 					base._module.SetText(textPos, string.Empty, ReplaceMode.Default, QueryMode.QueryNever);
 					bool flag = this.PasteRoutine(copyID, QueryMode.QueryNever);
 					// On false the dialog stays open, since OnExecConflict decides the outcome.
@@ -355,7 +361,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 				}
 				// Nothing changed, so the user is asked to confirm before the dialog closes.
-				if (base._cbModule.Text.ToString() == base._module.Info.Name && base._cbTask.Text.ToString() == base._task.Info.Name && base._tbName.Text.ToString() == base._routine.RoutineInfo.Name)
+				else if (base._cbModule.Text.ToString() == base._module.Info.Name && base._cbTask.Text.ToString() == base._task.Info.Name && base._tbName.Text.ToString() == base._routine.RoutineInfo.Name)
 				{
 					GTPUMessageBox.Show(this,
                         new MessageBoxEventHandler(this._closeMessageBox), 

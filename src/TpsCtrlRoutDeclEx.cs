@@ -159,12 +159,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private void OnSelectedTaskChanged(object sender, System.EventArgs e) {
 			try
 			{
+				// The handler is detached while the module list is rebuilt to avoid reentering
+				// itself. It is attached again in finally, also after an exception.
+				_cbTask.SelectedIndexChanged -= new System.EventHandler(OnSelectedTaskChanged);
 				if(_tasks.Length < 1) {
 					_tasks = GetTaskInfos();
 				}
-				// The handler is detached while the module list is rebuilt to avoid reentering
-				// itself. An exception before reattachment leaves it detached.
-				_cbTask.SelectedIndexChanged -= new System.EventHandler(OnSelectedTaskChanged);
 			
 				foreach(TaskInfo taskInfo in _tasks) {
 					if (taskInfo.Name == _cbTask.Text.ToString()) {
@@ -176,9 +176,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}
 				}				
 				_cbModule.SelectedIndex = 0;
-				_cbTask.SelectedIndexChanged += new System.EventHandler(OnSelectedTaskChanged);
 			}
 			catch (Exception TheException) { ExceptionHelp.HandleException(this,"OnSelectedTaskChanged", TheException); }
+			finally { _cbTask.SelectedIndexChanged += new System.EventHandler(OnSelectedTaskChanged); }
 		}
 		
 		/// <summary>

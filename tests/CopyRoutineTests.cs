@@ -77,6 +77,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
         }
 
         [Fact]
+        public void ATaskWithoutEditableModulesLeavesLaterTaskChoicesWorking()
+        {
+            Load("T_ROB1/MainModule.mod", MainModule, "T_ROB3/Service.sys", "MODULE Service(SYSMODULE, NOVIEW)\nENDMODULE");
+            TpsCtrlCopyRoutine dialog = Open<TpsCtrlCopyRoutine>("main");
+            ComboBox tasks = Get<ComboBox>(dialog, "_cbTask");
+            tasks.Text = "T_ROB3";
+            Assert.Empty(dialog._cbModule.Items);
+            tasks.Text = "T_ROB1";
+            Assert.Equal("MainModule", dialog.SelectedModuleName);
+        }
+
+        [Fact]
         public void FunctionCopyKeepsItsParameters()
         {
             Open<TpsCtrlCopyRoutine>("addOne").ActionItem.PerformClick();

@@ -79,6 +79,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             TpsCtrlMoveRoutine dialog = Open<TpsCtrlMoveRoutine>("main");
             dialog.ModuleComboBox.Text = "Tools";
             dialog.ActionItem.PerformClick();
+            Assert.True(dialog.Visible);
             Answer(answer, "program pointer will be lost");
         }
 

@@ -69,7 +69,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             ArgumentsDialog dialog = OpenParameters();
             AddMenu(dialog, "Add parameter").PerformClick();
             Assert.Equal("param0", Pad().SelectedText);
-            Type("param0");
+            Type("param0 ");
             Add(dialog, "Add optional parameter");
             Add(dialog, "Add optional mutually exclusive parameter");
 
@@ -130,6 +130,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls.Tests
             Add(dialog, "Add optional parameter");
             Add(dialog, "Add optional mutually exclusive parameter");
             TreeNode param0 = Tree(dialog).Nodes[0], param1 = Tree(dialog).Nodes[1];
+            Select(dialog, param0);
+            Select(dialog, param1.Nodes[0]);
+            Assert.False(Get<Pendant.MenuItem>(dialog, "miDownArrow").Enabled);
 
             Select(dialog, param0);
             Get<Pendant.MenuItem>(dialog, "miDownArrow").PerformClick();
